@@ -1,0 +1,67 @@
+// Stand-in for the Opalis Quick Integration Kit, with OpalisHost recording what the Opalis host would hand in and receive.
+using System;
+using System.Collections.Generic;
+
+namespace Opalis.QuickIntegrationKit
+{
+    public class OpalisObjectAttribute : Attribute
+    {
+        public OpalisObjectAttribute(string name) { }
+    }
+
+    public class OpalisConfigurationAttribute : Attribute { }
+
+    public interface IOpalisObject
+    {
+        void Design(IOpalisDesigner designer);
+        void Execute(IOpalisRequest request, IOpalisResponse response);
+    }
+
+    public interface IOpalisDesigner
+    {
+        OpalisInput AddInput(string name);
+        void AddOutput(string name);
+    }
+
+    public interface IOpalisRequest
+    {
+        OrderedDictionary<string, OpalisInput> Inputs { get; }
+    }
+
+    public interface IOpalisResponse
+    {
+        void ReportErrorEvent(string summary, string details);
+    }
+
+    public class OpalisInput
+    {
+        public object[] ListValues { get; private set; }
+        public string Value { get; set; }
+
+        public void WithListBrowser(object[] values) => ListValues = values;
+        public string AsString() => Value;
+        public int AsInt32() => Convert.ToInt32(Value);
+    }
+
+    public class OpalisHost : IOpalisDesigner, IOpalisRequest, IOpalisResponse
+    {
+        public OrderedDictionary<string, OpalisInput> Inputs { get; } = [];
+        public List<string> Outputs { get; } = [];
+        public List<string> Errors { get; } = [];
+
+        public OpalisInput AddInput(string name) => Inputs[name] = new OpalisInput();
+        public void AddOutput(string name) => Outputs.Add(name);
+        public void ReportErrorEvent(string summary, string details) => Errors.Add(summary + ": " + details);
+
+        // Runs the activity once with these values of the declared inputs, in their order
+        public void Run(IOpalisObject activity, params string[] values)
+        {
+            Errors.Clear();
+            for (int i = 0; i < values.Length; i++)
+            {
+                Inputs.GetAt(i).Value.Value = values[i];
+            }
+            activity.Execute(this, this);
+        }
+    }
+}
