@@ -1,12 +1,13 @@
-// Does the Opalis host's part: site SCCM01 holds a computer for each argument, and each line of standard input is one run.
+// The Opalis host's part: a computer on site SCCM01 for each argument, a run for each input line.
 using System;
+using System.Linq;
 using Microsoft.ConfigurationManagement.ManagementProvider;
 using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 using Opalis.QuickIntegrationKit;
 using OpalisSCCMExtension;
 
 WqlConnectionManager connection = new WqlConnectionManager();
-connection.Connect("SCCM01", "admin", "secret");
+connection.Connect("SCCM01", null, null);
 for (int i = 0; i < args.Length; i++)
 {
     IResultObject computer = connection.CreateInstance("SMS_R_System");
@@ -15,8 +16,7 @@ for (int i = 0; i < args.Length; i++)
     computer.Put();
 }
 
-CreateComputerVariable activity = new CreateComputerVariable();
-activity.Settings = new ConnectionCredentials { SCCMSERVER = "SCCM01", UserName = "admin", Password = "secret" };
+CreateComputerVariable activity = new CreateComputerVariable { Settings = new ConnectionCredentials { SCCMSERVER = "SCCM01" } };
 OpalisHost host = new OpalisHost();
 activity.Design(host);
 string line;
@@ -24,7 +24,7 @@ while ((line = Console.ReadLine()) != null)
 {
     host.Run(activity, line.Split('|'));
     Console.WriteLine(line);
-    foreach (string report in host.Errors)
+    foreach (string report in host.Errors.Concat(host.Published))
     {
         Console.WriteLine("  " + report);
     }

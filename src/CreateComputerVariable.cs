@@ -141,6 +141,9 @@ namespace OpalisSCCMExtension
                         resultObj.SetArrayItems("MachineVariables", nameValuePairs);
                         //call put to commit the resource
                         resultObj.Put();
+                        response.Publish("Variable Name", Name);
+                        response.Publish("Variable Value", Value);
+                        response.Publish("Machine Name", MachineName);
                     }
                 }
                 catch (Exception e)

@@ -22,7 +22,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
         {
             if (Stored == null)
             {
-                Stored = new IResultObject { Site = Site, ClassName = ClassName };
+                Stored = new IResultObject { ClassName = ClassName };
                 Site.Add(Stored);
             }
             Stored.properties = new(properties, StringComparer.OrdinalIgnoreCase);

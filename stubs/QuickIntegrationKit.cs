@@ -31,6 +31,7 @@ namespace Opalis.QuickIntegrationKit
     public interface IOpalisResponse
     {
         void ReportErrorEvent(string summary, string details);
+        void Publish(string name, string value);
     }
 
     public class OpalisInput
@@ -48,15 +49,18 @@ namespace Opalis.QuickIntegrationKit
         public OrderedDictionary<string, OpalisInput> Inputs { get; } = [];
         public List<string> Outputs { get; } = [];
         public List<string> Errors { get; } = [];
+        public List<string> Published { get; } = [];
 
         public OpalisInput AddInput(string name) => Inputs[name] = new OpalisInput();
         public void AddOutput(string name) => Outputs.Add(name);
         public void ReportErrorEvent(string summary, string details) => Errors.Add(summary + ": " + details);
+        public void Publish(string name, string value) => Published.Add(name + ": " + value);
 
-        // Runs the activity once with these values of the declared inputs, in their order
+        // One run, with a value for each declared input in their order
         public void Run(IOpalisObject activity, params string[] values)
         {
             Errors.Clear();
+            Published.Clear();
             for (int i = 0; i < values.Length; i++)
             {
                 Inputs.GetAt(i).Value.Value = values[i];

@@ -46,6 +46,31 @@ public class CreateComputerVariableTests
         IResultObject variable = Assert.Single(settings.GetArrayItems("MachineVariables"));
         Assert.Equal("OSDComputerName", variable["Name"].StringValue);
         Assert.Equal("WS-01", variable["Value"].StringValue);
-        Assert.Empty(host.Errors);
+        Assert.Equal(new[] { "Variable Name: OSDComputerName", "Variable Value: WS-01", "Machine Name: PC01" }, host.Published);
+    }
+
+    [Fact]
+    public void ExecuteAppendsIntegerAndBooleanToExistingMachineSettings()
+    {
+        IResultObject settings = MachineSettingsOfNewComputer("PC02", 2, "Integer|Slot|7|PC02|ABC|1033", "Boolean|Joined|true|PC02|ABC|1033");
+        Assert.Collection(settings.GetArrayItems("MachineVariables"),
+            variable => Assert.Equal(7, variable["Value"].IntegerValue),
+            variable => Assert.True(variable["Value"].BooleanValue));
+    }
+
+    [Fact]
+    public void ExecuteFindsMachineNameWithQuoteAndBackslash()
+    {
+        IResultObject settings = MachineSettingsOfNewComputer(@"PC'0\3", 3, @"String|Name|Value|PC'0\3|ABC|1033");
+        Assert.Single(settings.GetArrayItems("MachineVariables"));
+    }
+
+    [Fact]
+    public void ExecuteReportsValueThatIsNoNumberAndAddsNothing()
+    {
+        IResultObject settings = MachineSettingsOfNewComputer("PC04", 4, "Integer|Slot|x|PC04|ABC|1033");
+        Assert.Equal("Error: The input string 'x' was not in a correct format.", Assert.Single(host.Errors));
+        Assert.Empty(host.Published);
+        Assert.Empty(settings.GetArrayItems("MachineVariables"));
     }
 }
