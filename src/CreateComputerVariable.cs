@@ -149,6 +149,7 @@ namespace OpalisSCCMExtension
                 catch (Exception e)
                 {
                     response.ReportErrorEvent("Error", e.Message.ToString());
+                    throw;
                 }
 
                 finally

@@ -1,4 +1,4 @@
-// Stand-in for the SCCM SMS Provider client library: an in-memory site for each server name instead of an SCCM site server.
+// Stand-in for the SCCM SMS Provider client library: an in-memory site for each server name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -55,10 +55,6 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
 
         public void Connect(string server, string userName, string password)
         {
-            if (string.IsNullOrEmpty(server))
-            {
-                throw new ArgumentException("No SCCM server is named");
-            }
             if (!sites.TryGetValue(server, out site))
             {
                 sites[server] = site = [];

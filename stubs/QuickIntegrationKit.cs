@@ -1,4 +1,4 @@
-// Stand-in for the Opalis Quick Integration Kit, with OpalisHost recording what the Opalis host would hand in and receive.
+// Stand-in for the Opalis Quick Integration Kit, with OpalisHost playing the Opalis host.
 using System;
 using System.Collections.Generic;
 
@@ -65,7 +65,14 @@ namespace Opalis.QuickIntegrationKit
             {
                 Inputs.GetAt(i).Value.Value = values[i];
             }
-            activity.Execute(this, this);
+            try
+            {
+                activity.Execute(this, this);
+            }
+            catch (Exception e)
+            {
+                Errors.Add("Failed: " + e.Message);
+            }
         }
     }
 }

@@ -69,7 +69,7 @@ public class CreateComputerVariableTests
     public void ExecuteReportsValueThatIsNoNumberAndAddsNothing()
     {
         IResultObject settings = MachineSettingsOfNewComputer("PC04", 4, "Integer|Slot|x|PC04|ABC|1033");
-        Assert.Equal("Error: The input string 'x' was not in a correct format.", Assert.Single(host.Errors));
+        Assert.Equal(new[] { "Error: The input string 'x' was not in a correct format.", "Failed: The input string 'x' was not in a correct format." }, host.Errors);
         Assert.Empty(host.Published);
         Assert.Empty(settings.GetArrayItems("MachineVariables"));
     }
