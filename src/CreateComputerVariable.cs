@@ -148,7 +148,7 @@ namespace OpalisSCCMExtension
                 }
                 catch (Exception e)
                 {
-                    response.ReportErrorEvent("Error", e.Message.ToString());
+                    response.ReportErrorEvent("Error", e.Message);
                     throw;
                 }
 
