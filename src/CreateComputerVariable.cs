@@ -65,7 +65,7 @@ namespace OpalisSCCMExtension
                     //Connect to SCCM Server
                     connection.Connect(SCCMServer, userName, password);
 
-                    //Get the the resource ID from the computer name 
+                    //Get the resource ID from the computer name 
                     string query = "SELECT * FROM SMS_R_System where  Name='" + EscapeWql(MachineName) + "'";
                     IResultObject results = connection.QueryProcessor.ExecuteQuery(query);
 
@@ -133,7 +133,7 @@ namespace OpalisSCCMExtension
                             default: break;
                         }
 
-                        newNVP["ISMasked"].BooleanValue = false;
+                        newNVP["IsMasked"].BooleanValue = false;
 
                         //Add to list 
                         nameValuePairs.Add(newNVP);
